@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class GameObjectMarkerUnity : MonoBehaviour {
+    public GameObjectWrapperUnity gowu = null;
+    public string objName = "";
+}
