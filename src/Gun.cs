@@ -1,6 +1,9 @@
 using UnityEngine;
 
 public class Gun : MonoBehaviour {
+    // Shares GetMode() with the Eds3 wrapper modes (0 to 4), so no two values meet.
+    public enum Event { FIRED = 7, DESTROYED = 8, HIT = 5, DEAD = 6 };
+
     public GameObject bulletPrefab = null;
     public GameObject bulletLauncher = null;
     public Transform bulletLauncherTransform = null;

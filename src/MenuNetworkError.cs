@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public class MenuNetworkError : MonoBehaviour {
+    MainCntrl mainCntrl = null;
+
+    public void SetMainCntrl (
+        MainCntrl mc
+    ) {
+        this.mainCntrl = mc;
+    }
+
+    public void MainMenu () {
+        this.mainCntrl.ChangeStateMainMenu();
+    }
+}

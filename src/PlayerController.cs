@@ -1,0 +1,42 @@
+using UnityEngine;
+
+public class PlayerController : MonoBehaviour {
+    public bool isPlayerChar = false;
+    public float moveSpeed = 10.0f;
+    public float turnSpeed = 90.0f;
+
+    MainCntrl mainCntrl = null;
+
+    public void SetMainCntrl (
+        MainCntrl mc
+    ) {
+        this.mainCntrl = mc;
+    }
+
+    void Update () {
+        if (isPlayerChar) {
+            if (
+                this.mainCntrl != null
+                && !this.mainCntrl.isDead
+                && !this.mainCntrl.pauseGameAction
+                && this.mainCntrl.running
+                && this.mainCntrl.gameStateCurrent == MainCntrl.GameState.STATE_IN_GAME
+            ) {
+                transform.position = transform.position + transform.forward * (Input.GetAxis("Vertical") * this.moveSpeed * Time.deltaTime);
+                transform.rotation = transform.rotation * Quaternion.Euler(0, Input.GetAxis("Horizontal") * this.turnSpeed * Time.deltaTime, 0);
+            }
+        }
+    }
+
+    // A projectile fired by another player touching the local player is a hit.
+    private void OnTriggerEnter (Collider other) {
+        if (isPlayerChar && this.mainCntrl != null && other.gameObject.tag == "Projectile") {
+            GameObjectMarkerUnity gom = other.gameObject.GetComponent<GameObjectMarkerUnity>();
+
+            if (gom != null && gom.gowu != null && gom.gowu.GetPlayerId() != this.mainCntrl.playerId) {
+                this.mainCntrl.AppendBulletHit(new Hit(gom.gowu.GetPlayerId(), this.mainCntrl.playerId));
+                this.mainCntrl.isHit = true;
+            }
+        }
+    }
+}

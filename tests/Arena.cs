@@ -1,0 +1,57 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Threading;
+using com.elbedex.Eds3;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// A server stand-in on a loopback port, and the example's scenes run frame by frame against it.
+public class Arena : IDisposable {
+    public Eds3Server server = new Eds3Server(0);
+    List<Game> games = new List<Game>();
+
+    public Arena () {
+        this.server.Start();
+    }
+
+    public Game Join () {
+        Game g = new Game("127.0.0.1", this.server.GetPort());
+        g.Step(0.02f);
+        this.games.Add(g);
+        return g;
+    }
+
+    // Runs the games' frames until the condition holds; fails after the given seconds.
+    public static void RunUntil (Func<bool> done, double seconds, params Game[] games) {
+        Stopwatch clock = Stopwatch.StartNew();
+        while (!done()) {
+            Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out");
+            foreach (Game g in games) g.Step(0.02f);
+            Thread.Sleep(10);
+        }
+    }
+
+    public static void Run (double seconds, params Game[] games) {
+        Stopwatch clock = Stopwatch.StartNew();
+        RunUntil(() => clock.Elapsed.TotalSeconds >= seconds, seconds + 5, games);
+    }
+
+    public static Game InGame (Game g, params Game[] others) {
+        g.Type("new");
+        Game[] all = new Game[others.Length + 1];
+        all[0] = g;
+        others.CopyTo(all, 1);
+        RunUntil(() => g.mainCntrl.gameStateCurrent == MainCntrl.GameState.STATE_IN_GAME && g.mainCntrl.playerCharGowu.GetInstance() != null, 10, all);
+        return g;
+    }
+
+    public void Dispose () {
+        foreach (Game g in this.games) {
+            g.Type("quit");
+            g.Step(0.02f);
+        }
+        this.server.Stop();
+    }
+}
