@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Threading;
 using com.elbedex.Eds3;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -45,6 +46,23 @@ public class Arena : IDisposable {
         others.CopyTo(all, 1);
         RunUntil(() => g.mainCntrl.gameStateCurrent == MainCntrl.GameState.STATE_IN_GAME && g.mainCntrl.playerCharGowu.GetInstance() != null, 10, all);
         return g;
+    }
+
+    // Two players in game, each showing the other's marine.
+    public (Game, Game) Pair () {
+        Game p1 = InGame(this.Join());
+        Game p2 = InGame(this.Join(), p1);
+        RunUntil(() => Marines(p1).Length == 2 && Marines(p2).Length == 2, 5, p1, p2);
+        return (p1, p2);
+    }
+
+    public static GameObject[] Marines (Game g) {
+        return Tagged(g, "Marine");
+    }
+
+    public static GameObject[] Tagged (Game g, string tag) {
+        World.current = g.world;
+        return GameObject.FindGameObjectsWithTag(tag);
     }
 
     public void Dispose () {

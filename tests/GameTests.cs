@@ -8,17 +8,17 @@ using Xunit;
 
 // The jobs, run through MainCntrl in the example's scene, against the server stand-in on loopback.
 public class GameTests {
-    static GameObject[] Tagged (Game g, string tag) {
-        World.current = g.world;
-        return GameObject.FindGameObjectsWithTag(tag);
-    }
-
     static bool Showing (Canvas c) {
         return c.gameObject.activeSelf;
     }
 
     static Transform Player (Game g) {
         return g.mainCntrl.playerCharGowu.GetInstance().transform;
+    }
+
+    // The other player's marine.
+    static Transform Npc (Game g) {
+        return Array.Find(Arena.Marines(g), m => m.transform != Player(g)).transform;
     }
 
     static int FreePort () {
@@ -102,8 +102,7 @@ public class GameTests {
     [Fact]
     public void MoveTurnAndJumpAreFollowedByTheOtherPlayer () {
         using Arena arena = new Arena();
-        Game p1 = Arena.InGame(arena.Join());
-        Game p2 = Arena.InGame(arena.Join(), p1);
+        (Game p1, Game p2) = arena.Pair();
         Transform me = Player(p1);
 
         p1.Type("w");
@@ -117,34 +116,29 @@ public class GameTests {
         Arena.RunUntil(() => me.position.y == p1.mainCntrl.floor, 10, p1, p2);
         Arena.Run(0.3, p1, p2);
 
-        Transform marine = Array.Find(Tagged(p2, "Marine"), m => m.transform != Player(p2)).transform;
-        Assert.Equal(me.position, marine.position);
-        Assert.Equal(me.rotation, marine.rotation);
+        Assert.Equal(me.position, Npc(p2).position);
+        Assert.Equal(me.rotation, Npc(p2).rotation);
     }
 
     [Fact]
     public void RemotePlayerShowsAndIsRemovedWhenItLeaves () {
         using Arena arena = new Arena();
-        Game p1 = Arena.InGame(arena.Join());
-        Game p2 = Arena.InGame(arena.Join(), p1);
-        Arena.RunUntil(() => Tagged(p1, "Marine").Length == 2 && Tagged(p2, "Marine").Length == 2, 5, p1, p2);
+        (Game p1, Game p2) = arena.Pair();
 
         p2.Type("quit");
-        Arena.RunUntil(() => Tagged(p1, "Marine").Length == 1, 5, p1, p2);
+        Arena.RunUntil(() => Arena.Marines(p1).Length == 1, 5, p1, p2);
         Assert.Equal((int)GameObjectWrapperUnity.Mode.CREATE, p1.mainCntrl.playerCharGowu.GetMode());
     }
 
     [Fact]
     public void ShotGoesToTheOtherPlayerWhoFiresItOnce () {
         using Arena arena = new Arena();
-        Game p1 = Arena.InGame(arena.Join());
-        Game p2 = Arena.InGame(arena.Join(), p1);
-        Arena.RunUntil(() => Tagged(p2, "Marine").Length == 2, 5, p1, p2);
+        (Game p1, Game p2) = arena.Pair();
 
         p1.Type("k");
         Arena.RunUntil(() => p1.mainCntrl.GetGOM().GetNetworkGameObjects().Count == 1, 2, p1, p2);
-        Assert.Single(Tagged(p1, "Projectile"));
-        Arena.RunUntil(() => Tagged(p2, "Projectile").Length == 1, 2, p1, p2);
+        Assert.Single(Arena.Tagged(p1, "Projectile"));
+        Arena.RunUntil(() => Arena.Tagged(p2, "Projectile").Length == 1, 2, p1, p2);
         Arena.Run(0.5, p1, p2);
         Assert.Single(p2.mainCntrl.prevBullets);
         Assert.Equal(1, p1.mainCntrl.bulletsFired);
@@ -155,8 +149,8 @@ public class GameTests {
         using Arena arena = new Arena();
         Game p1 = Arena.InGame(arena.Join());
         p1.Type("k");
-        Arena.RunUntil(() => Tagged(p1, "Projectile").Length == 1, 2, p1);
-        Arena.RunUntil(() => Tagged(p1, "Projectile").Length == 0, 2, p1);
+        Arena.RunUntil(() => Arena.Tagged(p1, "Projectile").Length == 1, 2, p1);
+        Arena.RunUntil(() => Arena.Tagged(p1, "Projectile").Length == 0, 2, p1);
         Assert.Empty(p1.mainCntrl.GetGOM().GetNetworkGameObjects());
         Assert.DoesNotContain(p1.mainCntrl.GetGOM().GetNameToGameObjectId().Keys, k => k.Contains("Projectile"));
     }
@@ -164,9 +158,7 @@ public class GameTests {
     [Fact]
     public void HitFlashesCostsHealthScoresAndRegenerates () {
         using Arena arena = new Arena();
-        Game p1 = Arena.InGame(arena.Join());
-        Game p2 = Arena.InGame(arena.Join(), p1);
-        Arena.RunUntil(() => Tagged(p2, "Marine").Length == 2, 5, p1, p2);
+        (Game p1, Game p2) = arena.Pair();
         p2.mainCntrl.health = MainCntrl.MAX_HEALTH;
 
         p1.Type("k");
@@ -179,9 +171,7 @@ public class GameTests {
     [Fact]
     public void DeathEndsTheGameAndRemovesTheMarine () {
         using Arena arena = new Arena();
-        Game p1 = Arena.InGame(arena.Join());
-        Game p2 = Arena.InGame(arena.Join(), p1);
-        Arena.RunUntil(() => Tagged(p1, "Marine").Length == 2, 5, p1, p2);
+        (Game p1, Game p2) = arena.Pair();
         p2.mainCntrl.health = Hit.ONE_HIT_DAMAGE;
 
         for (int i = 0; i < 5 && !Showing(p2.mainCntrl.menuGameOver); i++) {
@@ -190,7 +180,7 @@ public class GameTests {
         }
         Assert.True(Showing(p2.mainCntrl.menuGameOver));
         Assert.Equal(0, p2.mainCntrl.score);
-        Arena.RunUntil(() => Tagged(p1, "Marine").Length == 1, 3, p1, p2);
+        Arena.RunUntil(() => Arena.Marines(p1).Length == 1, 3, p1, p2);
         p2.Type("menu");
         p2.Step(0.02f);
         Assert.Equal("[screen] MenuNewGame", p2.Screen());
@@ -217,10 +207,8 @@ public class GameTests {
     [Fact]
     public void PauseStopsSendingAndResumeGoesOn () {
         using Arena arena = new Arena();
-        Game p1 = Arena.InGame(arena.Join());
-        Game p2 = Arena.InGame(arena.Join(), p1);
-        Arena.RunUntil(() => Tagged(p2, "Marine").Length == 2, 5, p1, p2);
-        Transform marine = Array.Find(Tagged(p2, "Marine"), m => m.transform != Player(p2)).transform;
+        (Game p1, Game p2) = arena.Pair();
+        Transform marine = Npc(p2);
 
         p1.Type("pause");
         p1.Type("w");
@@ -229,5 +217,10 @@ public class GameTests {
         p1.Type("resume");
         Arena.Run(0.3, p1, p2);
         Assert.Equal(Player(p1).position.z, marine.position.z);
+
+        p1.Type("e");
+        Arena.Run(0.3, p1, p2);
+        p1.Type("quit");
+        Arena.RunUntil(() => Arena.Marines(p2).Length == 1, 5, p1, p2);
     }
 }
