@@ -127,8 +127,8 @@ public class Game {
             this.Hold("Vertical", word == "w" ? 1f : -1f);
         } else if (word == "a" || word == "d") {
             this.Hold("Horizontal", word == "d" ? 1f : -1f);
-        } else if (Enum.TryParse(word.ToUpperInvariant(), out KeyCode key)) {
-            this.Hold(key.ToString(), 0f);
+        } else if (Array.IndexOf(Enum.GetNames(typeof(KeyCode)), word.ToUpperInvariant()) >= 0) {
+            this.Hold(word.ToUpperInvariant(), 0f);
         } else {
             Console.WriteLine("(nothing to do with '" + word + "' on this screen)");
         }
