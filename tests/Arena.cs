@@ -18,9 +18,15 @@ public class Arena : IDisposable {
     }
 
     public Game Join () {
-        Game g = new Game("127.0.0.1", this.server.GetPort());
-        g.Step(0.02f);
+        Game g = Started(this.server.GetPort());
         this.games.Add(g);
+        return g;
+    }
+
+    // The example's scene after its first frame, at the main menu.
+    public static Game Started (int port) {
+        Game g = new Game("127.0.0.1", port);
+        g.Step(0.02f);
         return g;
     }
 

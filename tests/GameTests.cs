@@ -31,8 +31,7 @@ public class GameTests {
 
     [Fact]
     public void StartShowsTheMainMenuWithArenaAndSpawnPoints () {
-        Game g = new Game("127.0.0.1", FreePort());
-        g.Step(0.02f);
+        Game g = Arena.Started(FreePort());
         MainCntrl mc = g.mainCntrl;
 
         Assert.Equal(MainCntrl.GameState.STATE_MENU_NEW_GAME, mc.gameStateCurrent);
@@ -67,8 +66,7 @@ public class GameTests {
 
     [Fact]
     public void NetworkErrorScreenWithoutServerAndItsButtonGoesToMainMenu () {
-        Game g = new Game("127.0.0.1", FreePort());
-        g.Step(0.02f);
+        Game g = Arena.Started(FreePort());
         g.Type("new");
         Assert.True(Showing(g.mainCntrl.menuConnecting));
         Arena.RunUntil(() => Showing(g.mainCntrl.menuNetworkError), 5, g);
@@ -89,8 +87,7 @@ public class GameTests {
     public void NetworkErrorAfterTenSecondsConnecting () {
         TcpListener silent = new TcpListener(IPAddress.Loopback, 0);
         silent.Start();
-        Game g = new Game("127.0.0.1", ((IPEndPoint)silent.LocalEndpoint).Port);
-        g.Step(0.02f);
+        Game g = Arena.Started(((IPEndPoint)silent.LocalEndpoint).Port);
         g.Type("new");
         for (int i = 0; i < 19; i++) g.Step(0.5f);
         Assert.True(Showing(g.mainCntrl.menuConnecting));

@@ -6,9 +6,7 @@ using Xunit;
 // The rules that the jobs rest on.
 public class RulesTests {
     static MainCntrl Started () {
-        Game g = new Game("127.0.0.1", 1);
-        g.Step(0.02f);
-        return g.mainCntrl;
+        return Arena.Started(1).mainCntrl;
     }
 
     [Fact]
