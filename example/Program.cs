@@ -24,10 +24,10 @@ public class Program {
         bool running = true;
         while (running) {
             Thread.Sleep(20);
-            if (!game.Busy() && lines.TryDequeue(out string word) && word != "") game.Type(word);
             double now = clock.Elapsed.TotalSeconds;
             running = game.Step((float)(now - last));
             last = now;
+            if (!game.Busy() && lines.TryDequeue(out string word) && word != "") game.Type(word);
         }
     }
 }

@@ -181,8 +181,9 @@ public class MainCntrl:MonoBehaviour {
 
         if(this.messageQueue != null) {
             while(this.messageQueue.Count > 0) {
-                this.HandleMessage(this.messageQueue[0]);
+                MethodMessageWrapper mmw = this.messageQueue[0];
                 this.messageQueue.RemoveAt(0);
+                this.HandleMessage(mmw);
             }
         }
 
@@ -218,7 +219,7 @@ public class MainCntrl:MonoBehaviour {
         gom = this.GetGOM();
         gow_arr = null;
 	    lock(gom.GetInNetworkGameObjects().Values) {
-            gow_arr = new GameObjectWrapper[MainCntrl.MAX_GOW_OBJECTS];
+            gow_arr = new GameObjectWrapper[Math.Max(MainCntrl.MAX_GOW_OBJECTS, gom.GetInNetworkGameObjects().Count)];
             gom.GetInNetworkGameObjects().Values.CopyTo(gow_arr, 0);
             gom.GetInNetworkGameObjects().Clear();
         }

@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using com.elbedex.Eds3;
+using com.elbedex.Eds3.unity;
 using UnityEngine;
 using Xunit;
 
@@ -139,6 +141,19 @@ public class GameTests {
         Arena.Run(0.5, p1, p2);
         Assert.Single(p2.mainCntrl.prevBullets);
         Assert.Equal(1, p1.mainCntrl.bulletsFired);
+
+        // More shots come in at once than MAX_GOW_OBJECTS, as after a lag: each is fired once.
+        Dictionary<int, GameObjectWrapper> incoming = p1.mainCntrl.GetGOM().GetInNetworkGameObjects();
+        lock (incoming.Values) {
+            for (int i = 0; i <= MainCntrl.MAX_GOW_OBJECTS; i++) {
+                GameObjectWrapperDefault shot = new GameObjectWrapperDefault(true, 2);
+                shot.SetMode((int)GameObjectWrapperUnity.Mode.MOVE);
+                shot.SetTypeId((int)MainCntrl.GameObjectWrapperUnityTypeId.PROJECTILE);
+                incoming[shot.GetId()] = shot;
+            }
+        }
+        p1.Step(0.02f);
+        Assert.Equal(MainCntrl.MAX_GOW_OBJECTS + 1, p1.mainCntrl.prevBullets.Count);
     }
 
     [Fact]
