@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.IO;
 using System.Threading;
 using com.elbedex.Eds3;
 using UnityEngine;
@@ -60,6 +61,19 @@ public class Arena : IDisposable {
         Game p2 = InGame(this.Join(), p1);
         RunUntil(() => Marines(p1).Length == 2 && Marines(p2).Length == 2, 5, p1, p2);
         return (p1, p2);
+    }
+
+    // What the action writes to the console (the log).
+    public static string Logged (Action action) {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try {
+            action();
+        } finally {
+            Console.SetOut(console);
+        }
+        return log.ToString();
     }
 
     public static GameObject[] Marines (Game g) {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using com.elbedex.Eds3;
@@ -202,18 +201,13 @@ public class GameTests {
     public void ReportPrintsTheGameObjectManager () {
         using Arena arena = new Arena();
         Game p1 = Arena.InGame(arena.Join());
-        TextWriter console = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try {
+        string log = Arena.Logged(() => {
             p1.Type("r");
             Arena.Run(0.4, p1);
-        } finally {
-            Console.SetOut(console);
-        }
-        Assert.Contains("PlayerChar: Set", log.ToString());
-        Assert.Contains("---GameObjectCount: 2", log.ToString());
-        Assert.Contains("NameToObjectId Idx: 3 Name: Player", log.ToString());
+        });
+        Assert.Contains("PlayerChar: Set", log);
+        Assert.Contains("---GameObjectCount: 2", log);
+        Assert.Contains("NameToObjectId Idx: 3 Name: Player", log);
     }
 
     [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading;
 using com.elbedex.Eds3.unity;
 using Xunit;
@@ -46,13 +45,9 @@ public class RulesTests {
         Assert.Equal(MainCntrl.GameState.STATE_MENU_NEW_GAME, mc.gameStateCurrent);
 
         comm.HandleNetworkError(new Exception());
-        StringWriter log = new StringWriter();
-        TextWriter console = Console.Out;
-        Console.SetOut(log);
-        UnityEngine.World.current.Step(0.02f);
-        Console.SetOut(console);
+        string log = Arena.Logged(() => UnityEngine.World.current.Step(0.02f));
         Assert.Equal(MainCntrl.GameState.STATE_NETWORK_ERROR, mc.gameStateCurrent);
-        Assert.DoesNotContain("Exception in MainCntrl.Update", log.ToString());
+        Assert.DoesNotContain("Exception in MainCntrl.Update", log);
     }
 
     [Fact]
