@@ -57,8 +57,8 @@ public class GameObjectManagerUnity : GameObjectManagerDefault {
 
                 gowu.SetPlayerId(hit.playerIdShooting);
                 gowu.SetX((float)(hit.playerIdShot));
-                gowu.SetMode(5);
-                gowu.SetTypeId(4);
+                gowu.SetMode((int)Gun.Event.HIT);
+                gowu.SetTypeId((int)MainCntrl.GameObjectWrapperUnityTypeId.HIT);
 
                 hitBytes = gowu.Serialize();
 
@@ -89,8 +89,8 @@ public class GameObjectManagerUnity : GameObjectManagerDefault {
             GameObjectWrapperUnity gowu = new GameObjectWrapperUnity();
             
             gowu.SetPlayerId(this.mainCntrl.playerId);
-            gowu.SetMode(6);
-            gowu.SetTypeId(5);
+            gowu.SetMode((int)Gun.Event.DEAD);
+            gowu.SetTypeId((int)MainCntrl.GameObjectWrapperUnityTypeId.DEAD);
             
             tmpBytes = gowu.Serialize();
 

@@ -72,8 +72,8 @@ public class HandleEds3ClientCommUnity : HandleEds3ClientComm {
                 this.mmwChangeState.args[0] = MainCntrl.GameState.STATE_IN_GAME;
                 this.mainCntrl.AddMessage(this.mmwChangeState);
             } else if (mode == Eds3Client.Eds3ClientMode.MODE_ROOM_LEAVE_INGAME) {
-                if (this.mainCntrl.playerCharGowu.GetMode() == 1) {
-                    this.mainCntrl.playerCharGowu.SetMode(0);
+                if (this.mainCntrl.playerCharGowu.GetMode() == (int)GameObjectWrapperUnity.Mode.MOVE) {
+                    this.mainCntrl.playerCharGowu.SetMode((int)GameObjectWrapperUnity.Mode.CREATE);
                 }
 
                 if (this.mainCntrl.gameStateCurrent != MainCntrl.GameState.STATE_IN_GAME) {

@@ -19,8 +19,8 @@ public class MainCntrl:MonoBehaviour {
     public enum GameObjectWrapperUnityTypeId {PLAYER_CHAR, ENEMY_CHAR, PROJECTILE, LEVEL, HIT, DEAD};
 
     //Config
-    public string host = "203.0.113.10";
-    public int port = 50006;
+    public string host = Constants.DEFAULT_EDS3_HOST;
+    public int port = Constants.DEFAULT_EDS3_PORT;
     public bool debugOn = false;
     public int dunGenSeed = -1;
     public int clientId = -1;
