@@ -56,7 +56,7 @@ public class GameObjectManagerUnity : GameObjectManagerDefault {
                 GameObjectWrapperUnity gowu = new GameObjectWrapperUnity();
 
                 gowu.SetPlayerId(hit.playerIdShooting);
-                gowu.SetX((float)(hit.playerIdShot));
+                gowu.SetX(hit.playerIdShot);
                 gowu.SetMode((int)Gun.Event.HIT);
                 gowu.SetTypeId((int)MainCntrl.GameObjectWrapperUnityTypeId.HIT);
 

@@ -499,7 +499,7 @@ public class MainCntrl:MonoBehaviour {
                 if(this.sprenGravity.started) {
                     this.sprenGravity.UpdateTime(Time.deltaTime);
                     pos = playerCharGO.transform.position;
-                    pos.y -= (float) ((this.velocityDown + this.sprenGravity.GetVal()) * Time.deltaTime);
+                    pos.y -= (this.velocityDown + this.sprenGravity.GetVal()) * Time.deltaTime;
                     if(pos.y <= this.floor) {
                         pos.y = this.floor;
                         this.sprenGravity.Stop();
@@ -520,7 +520,7 @@ public class MainCntrl:MonoBehaviour {
                         vel_mod = 0;
                         this.sprenBoost.Stop();
                     }
-                    pos.y += (float) (vel_mod * Time.deltaTime);
+                    pos.y += vel_mod * Time.deltaTime;
                     playerCharGO.transform.position = pos;
                 }
             }
@@ -920,7 +920,6 @@ public class MainCntrl:MonoBehaviour {
         return this.hgomUnity.GetPlayerCharUnity();
     }
     public void AddPlayerCharToScene() {
-        int spawnPointCount = spawnPointsGowu.GetInstance().transform.childCount;
         Transform spawnPoint = null;
         GameObject playerObject = null;
         Rigidbody rb = null;
