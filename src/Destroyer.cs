@@ -25,11 +25,11 @@ public class Destroyer : MonoBehaviour {
         if (other != null) {
             if (this.mainCntrl != null) {
                 if (other.gameObject.tag == "Projectile") {
-                    GameObjectMarkerUnity gom = other.gameObject.GetComponent<GameObjectMarkerUnity>();
+                    GameObjectMarkerUnity gomu = other.gameObject.GetComponent<GameObjectMarkerUnity>();
 
                     GameObject.Destroy(other.gameObject);
                     
-                    if (gom != null) Utils.wr("Removing object from scene: " + gom.gowu.GetId() + ", " + gom.objName);
+                    if (gomu != null) Utils.wr("Removing object from scene: " + gomu.gowu.GetId() + ", " + gomu.objName);
 
                     this.mainCntrl.RemoveDestroyedObjectFromScene(other.gameObject);
                 }

@@ -389,9 +389,9 @@ public class MainCntrl:MonoBehaviour {
                             GameObject g = gowuTmp.GetInstance();
                             gowuTmpList.Remove(gowuKeyIt);
                             GetGOM().GetGameObjects().Remove(gowuKeyIt);
-                            GameObjectMarkerUnity gom2 = g.GetComponent<GameObjectMarkerUnity>();
-                            if(gom2 != null && gom2.gowu != null) {
-                                GetGOM().GetNameToGameObjectId().Remove(gom2.objName);
+                            GameObjectMarkerUnity gomu = g.GetComponent<GameObjectMarkerUnity>();
+                            if(gomu != null && gomu.gowu != null) {
+                                GetGOM().GetNameToGameObjectId().Remove(gomu.objName);
                             }
                             Destroy(g);
                             this.RemoveDestroyedObjectFromScene(g);
@@ -725,11 +725,11 @@ public class MainCntrl:MonoBehaviour {
         }
         else if(changeState == GameState.STATE_MENU_NEW_GAME) {
             GameObject[] marines = GameObject.FindGameObjectsWithTag("Marine");
-            GameObjectMarkerUnity gum = null;
+            GameObjectMarkerUnity gomu = null;
             GameObjectWrapperUnity gowu = null;
             foreach(GameObject g in marines) {
-                gum = g.GetComponent<GameObjectMarkerUnity>();
-                gowu = gum.gowu;
+                gomu = g.GetComponent<GameObjectMarkerUnity>();
+                gowu = gomu.gowu;
                 Utils.wr("PlayerId: "+gowu.GetPlayerId()+" LocalPlayerId: "+playerId);
                 if(gowu.GetPlayerId() != this.playerId && !gowu.GetIsPlayerCharacter()) {
                     Destroy(g);
