@@ -87,7 +87,6 @@ public class Gun : MonoBehaviour {
             this.bulletsFired++;
             this.mainCntrl.bulletsFired = this.bulletsFired;
 
-            // ****** (STEP #1)
             // Create the BULLET instance.
             GameObject bullet = GameObject.Instantiate(this.bulletPrefab);
 
@@ -100,7 +99,6 @@ public class Gun : MonoBehaviour {
             GameObjectMarkerUnity gowm = bullet.AddComponent<GameObjectMarkerUnity>();
             MethodMessageWrapper mmw = null;
             
-            // ****** (STEP #2)
             if (this.useNetworkMode) {
                 Utils.wr("Sending message: AddBulletToSceneNetwork");
 
