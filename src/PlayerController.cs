@@ -31,10 +31,10 @@ public class PlayerController : MonoBehaviour {
     // A projectile fired by another player touching the local player is a hit.
     private void OnTriggerEnter (Collider other) {
         if (isPlayerChar && this.mainCntrl != null && other.gameObject.tag == "Projectile") {
-            GameObjectMarkerUnity gom = other.gameObject.GetComponent<GameObjectMarkerUnity>();
+            GameObjectMarkerUnity gomu = other.gameObject.GetComponent<GameObjectMarkerUnity>();
 
-            if (gom != null && gom.gowu != null && gom.gowu.GetPlayerId() != this.mainCntrl.playerId) {
-                this.mainCntrl.AppendBulletHit(new Hit(gom.gowu.GetPlayerId(), this.mainCntrl.playerId));
+            if (gomu != null && gomu.gowu != null && gomu.gowu.GetPlayerId() != this.mainCntrl.playerId) {
+                this.mainCntrl.AppendBulletHit(new Hit(gomu.gowu.GetPlayerId(), this.mainCntrl.playerId));
                 this.mainCntrl.isHit = true;
             }
         }
